@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ScrollBar_Ctrl : MonoBehaviour
+{
+    public int groupNum;
+    public RectTransform OutSide_Trans;
+    public RectTransform SetTrans;
+}
