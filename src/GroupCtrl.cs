@@ -341,9 +341,9 @@ public class GroupCtrl : MonoBehaviour
         moviePos[1].Group_pos[0].gameObject.SetActive(true);
         moviePos[2].Group_pos[0].gameObject.SetActive(true);
         mainMovie._mediaPlayer = _avproClass[0].avproGroup[0]._media[0];
-        // MaxGroupVideo is taken from category 0: (count - 2) * 910. With 5 videos that is 2730,
-        // the x of the last slot. Next_Btn and Back_Btn wrap items across this bound for whichever
-        // category is shown.
+        // MaxGroupVideo starts from category 0: (count - 2) * 910. With 5 videos that is 2730,
+        // the x of the last slot. OneModCheck resets it for the category shown, since Next_Btn and
+        // Back_Btn wrap that category's items across this bound.
         MaxGroupVideo = (_MoviePos_One_Ctrl[0].Video_One.Count - 2) * 910;
 
         yield return new WaitForSeconds(0.1f);
@@ -449,6 +449,7 @@ public class GroupCtrl : MonoBehaviour
     public void OneModCheck(int Num, int a)
     {
         maxValue = D_Info.J_Info[Num].M_Class.Count;
+        MaxGroupVideo = (_MoviePos_One_Ctrl[Num].Video_One.Count - 2) * 910;
         for (int i = 0; i < MainButton_One.Count; i++)
         {
             MainButton_One[i].GetComponent<Image>().sprite = TextImage_Idel;
@@ -837,6 +838,9 @@ public class GroupCtrl : MonoBehaviour
         moviePos[0].Group_pos.Clear();
         moviePos[1].Group_pos.Clear();
         moviePos[2].Group_pos.Clear();
+        movieVidoe[0].MovieVidoe.Clear();
+        movieVidoe[1].MovieVidoe.Clear();
+        movieVidoe[2].MovieVidoe.Clear();
         _avproClass[0].avproGroup.Clear();
         _avproClass[1].avproGroup.Clear();
         _avproClass[2].avproGroup.Clear();
