@@ -124,9 +124,15 @@ namespace UnityEngine
 
         public void SetParent(Transform newParent)
         {
-            if (parent == null) Engine.Roots.Remove(gameObject); else parent.children.Remove(this);
+            Detach();
             parent = newParent;
             if (parent == null) Engine.Roots.Add(gameObject); else parent.children.Add(this);
+        }
+
+        /// <summary>Takes this object out of its parent's children, or out of the scene's roots.</summary>
+        internal void Detach()
+        {
+            if (parent == null) Engine.Roots.Remove(gameObject); else parent.children.Remove(this);
         }
 
         internal override Component CopyTo(GameObject owner)
@@ -182,11 +188,7 @@ namespace UnityEngine
             var due = waiting.Where(wait => wait.done()).ToList();
             waiting.RemoveAll(due.Contains);
             foreach (var wait in due) Resume(wait.routine);
-            foreach (GameObject obj in destroyed)
-            {
-                Transform parent = obj.transform.parent;
-                if (parent == null) Roots.Remove(obj); else parent.children.Remove(obj.transform);
-            }
+            foreach (GameObject obj in destroyed) obj.transform.Detach();
             destroyed.Clear();
         }
 

@@ -76,7 +76,7 @@ public class KioskTests : IDisposable
     [Fact]
     public void NewCatalogueWaitsForTheLoadingOneThenReplacesIt()
     {
-        Publish("Harbour", ("Boats", new[] { "wide.mp4", "tall.mp4", "upper.MOV", "thumb.png" }), ("People", new[] { "wide.mp4", "tall.mp4" }));
+        Publish("Harbour", Harbour);
         RunUntil(() => g.JsonLoading);
         Load("City", ("Streets", new[] { "wide.mp4", "tall.mp4" }), ("Squares", new[] { "wide.mp4", "wide.mp4", "tall.mp4" }));
 
@@ -232,7 +232,7 @@ public class KioskTests : IDisposable
     [Fact]
     public void SwitchingScreensIsRefusedWhileLoadingAndStopsTheOtherScreen()
     {
-        Publish("Harbour", ("Boats", new[] { "wide.mp4", "tall.mp4", "upper.MOV", "thumb.png" }));
+        Publish("Harbour", Harbour[0]);
         RunUntil(() => g.JsonLoading);
         Click(kiosk.Find("OneMod/ThreePanels"));
         Assert.Equal((true, true, false), (g.IsOnMod, g.OneMod_Obj.activeSelf, g.ThreeMod_Obj.activeSelf));
@@ -321,9 +321,11 @@ public class KioskTests : IDisposable
     static string Label(GameObject button) => button.GetComponentInChildren<Text>().text;
 
     /// <summary>Boats: wide and tall mp4, a .MOV and a picture as its video; People: wide and tall.</summary>
+    static readonly (string main, string[] videos)[] Harbour = { ("Boats", new[] { "wide.mp4", "tall.mp4", "upper.MOV", "thumb.png" }), ("People", new[] { "wide.mp4", "tall.mp4" }) };
+
     void LoadHarbour()
     {
-        Load("Harbour", ("Boats", new[] { "wide.mp4", "tall.mp4", "upper.MOV", "thumb.png" }), ("People", new[] { "wide.mp4", "tall.mp4" }));
+        Load("Harbour", Harbour);
     }
 
     void Load(string title, params (string main, string[] videos)[] categories)
