@@ -323,7 +323,7 @@ public class GroupCtrl : MonoBehaviour
                     Video_Image.GetComponentInChildren<Button>().onClick.AddListener(() => { ClickMovie(_L); });
                 }
                 // Scroll snapping starts bound to category 0 in every panel. MainButtonEvent
-                // rebinds it through Video_Set when the category changes.
+                // rebinds it when the category changes.
                 SR_Snap[l].panel = moviePos[l].Group_pos[0].gameObject.GetComponent<RectTransform>();
             }
 
@@ -341,10 +341,13 @@ public class GroupCtrl : MonoBehaviour
         moviePos[1].Group_pos[0].gameObject.SetActive(true);
         moviePos[2].Group_pos[0].gameObject.SetActive(true);
         mainMovie._mediaPlayer = _avproClass[0].avproGroup[0]._media[0];
-        // MaxGroupVideo starts from category 0: (count - 2) * 910. With 5 videos that is 2730,
-        // the x of the last slot. OneModCheck resets it for the category shown, since Next_Btn and
-        // Back_Btn wrap that category's items across this bound.
+        // The carousel starts on category 0, the one shown, with the strip back at 0. MaxGroupVideo
+        // is (count - 2) * 910: with 5 videos that is 2730, the x of the last slot. OneModCheck
+        // resets it for the category shown, since Next_Btn and Back_Btn wrap that category's items
+        // across this bound.
         MaxGroupVideo = (_MoviePos_One_Ctrl[0].Video_One.Count - 2) * 910;
+        GroupNum_One = 0;
+        MovieGroup_Pos.anchoredPosition = Vector2.zero;
 
         yield return new WaitForSeconds(0.1f);
         for (int i = 0; i < SR_Snap.Length; i++)
@@ -365,6 +368,10 @@ public class GroupCtrl : MonoBehaviour
             if(vi.Count >= 3)
             {
                 SR_Snap[i].IsThree = true;
+            }
+            else
+            {
+                SR_Snap[i].IsThree = false;
             }
             SR_Snap[i].CreateObj(vi);
             _scrollRest[i].content = moviePos[i].Group_pos[0].GetComponent<RectTransform>();
@@ -432,6 +439,9 @@ public class GroupCtrl : MonoBehaviour
             {
                 MovieGroup[Num].anchoredPosition = new Vector2(0, 0);
                 SR_Snap[Num].IsThree = false;
+                SR_Snap[Num].panel = moviePos[Num].Group_pos[a].GetComponent<RectTransform>();
+                _scrollRest[Num].content = moviePos[Num].Group_pos[a].GetComponent<RectTransform>();
+                Movie_Rect[Num] = moviePos[Num].Group_pos[a].GetComponent<RectTransform>();
             }
             moviePos[Num].Group_pos[a].gameObject.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
         }
@@ -661,20 +671,20 @@ public class GroupCtrl : MonoBehaviour
                 if (_MoviePos_One_Ctrl[GroupNum_One].Video_One[0].anchoredPosition.x == -910)
                 {
                     _MoviePos_One_Ctrl[GroupNum_One].Video_One[0].anchoredPosition = new Vector3(910, 0, 0);
-                    _MoviePos_One_Ctrl[GroupNum_One].Video_One[1].anchoredPosition = new Vector3(0, 0, 0);
-                    _MoviePos_One_Ctrl[GroupNum_One].Video_One[2].anchoredPosition = new Vector3(-910, 0, 0);
+                    _MoviePos_One_Ctrl[GroupNum_One].Video_One[1].anchoredPosition = new Vector3(-910, 0, 0);
+                    _MoviePos_One_Ctrl[GroupNum_One].Video_One[2].anchoredPosition = new Vector3(0, 0, 0);
                 }
                 else if (_MoviePos_One_Ctrl[GroupNum_One].Video_One[0].anchoredPosition.x == 0)
                 {
                     _MoviePos_One_Ctrl[GroupNum_One].Video_One[0].anchoredPosition = new Vector3(-910, 0, 0);
-                    _MoviePos_One_Ctrl[GroupNum_One].Video_One[1].anchoredPosition = new Vector3(910, 0, 0);
-                    _MoviePos_One_Ctrl[GroupNum_One].Video_One[2].anchoredPosition = new Vector3(0, 0, 0);
+                    _MoviePos_One_Ctrl[GroupNum_One].Video_One[1].anchoredPosition = new Vector3(0, 0, 0);
+                    _MoviePos_One_Ctrl[GroupNum_One].Video_One[2].anchoredPosition = new Vector3(910, 0, 0);
                 }
                 else if (_MoviePos_One_Ctrl[GroupNum_One].Video_One[0].anchoredPosition.x == 910)
                 {
                     _MoviePos_One_Ctrl[GroupNum_One].Video_One[0].anchoredPosition = new Vector3(0, 0, 0);
-                    _MoviePos_One_Ctrl[GroupNum_One].Video_One[1].anchoredPosition = new Vector3(-910, 0, 0);
-                    _MoviePos_One_Ctrl[GroupNum_One].Video_One[2].anchoredPosition = new Vector3(910, 0, 0);
+                    _MoviePos_One_Ctrl[GroupNum_One].Video_One[1].anchoredPosition = new Vector3(910, 0, 0);
+                    _MoviePos_One_Ctrl[GroupNum_One].Video_One[2].anchoredPosition = new Vector3(-910, 0, 0);
                 }
             }
             else
@@ -822,6 +832,7 @@ public class GroupCtrl : MonoBehaviour
             {
                 Destroy(_MoviePos_One_Ctrl[i].Video_One[j].gameObject);
             }
+            Destroy(_MoviePos_One_Ctrl[i].MainButton_One.gameObject);
         }
         for (int i = 0; i < MainButton_One.Count; i++)
         {
@@ -844,5 +855,6 @@ public class GroupCtrl : MonoBehaviour
         _avproClass[0].avproGroup.Clear();
         _avproClass[1].avproGroup.Clear();
         _avproClass[2].avproGroup.Clear();
+        video_Class.Clear();
     }
 }

@@ -88,7 +88,9 @@ public class KioskTests : IDisposable
             Assert.Equal(2, g.MainButtonGroup[n].childCount);
             Assert.Equal(5, g.MovieGroup[n].GetComponentsInChildren<ImageInfo>().Length);
             Assert.Equal(5, g.AVProMediaGroup[n].childCount);
+            Assert.False(g.SR_Snap[n].IsThree);
         }
+        Assert.Equal(new[] { 5, 5, 5 }, g.video_Class.Select(c => c._Video.Count));
         // A panel counts only the new thumbnails of a category: Streets has two.
         Click(kiosk.Find("OneMod/ThreePanels"));
         Click(g.mainButtonGroup[1]._button[0]);
@@ -138,13 +140,19 @@ public class KioskTests : IDisposable
         Press("Next", 1);
         Assert.Equal(new float[] { 0, 910, -910 }, Slots());
         Press("Back", 2);
-        Assert.Equal(new float[] { 910, 0, -910 }, Slots());
+        Assert.Equal(new float[] { 910, -910, 0 }, Slots());
 
         Click(g.MainButton_One[3]);
         Press("Next", 2);
         Assert.Equal(0, g.MovieGroup_Pos.anchoredPosition.x);
         Press("Back", 2);
         Assert.Equal(910, g.MovieGroup_Pos.anchoredPosition.x);
+
+        // A new catalogue starts the carousel again on its first category.
+        Load("Again", ("Four", Videos(4)));
+        Press("Next", 1);
+        Assert.Equal(new float[] { -1820, -910, 0, 910 }, g._MoviePos_One_Ctrl[0].Video_One.Select(r => r.anchoredPosition.x));
+        Assert.Equal(0, g.MovieGroup_Pos.anchoredPosition.x);
     }
 
     [Fact]
