@@ -109,37 +109,37 @@ public class GroupCtrl : MonoBehaviour
             // buttons, groups and players from DestroyAll disappear before new ones are built
             // under the same parents.
             yield return new WaitForEndOfFrame();
-            int name_index = 0;
-            MqttHelper WS = MqttHelper.instance;
+            int mediaCount = 0;
+            MqttHelper mqtt = MqttHelper.instance;
             D_Info = new DataInfo();
-            D_Info.J_Info = new JsonInfo[WS.list.Datas.Count];
+            D_Info.J_Info = new JsonInfo[mqtt.list.Datas.Count];
             // Every panel gets one AvProGroup per category before LoadInfo runs, because LoadInfo
             // reads _avproClass[l].avproGroup[j] by category index.
             for(int i = 0;i < 3;i++)
             {
-                for (int j = 0; j < WS.list.Datas.Count; j++)
+                for (int j = 0; j < mqtt.list.Datas.Count; j++)
                 {
                     _avproClass[i].avproGroup.Add(new AvProGroup());
                 }
             }
             yield return new WaitForSeconds(0.1f);
-            for(int l = 0; l < WS.list.Datas.Count; l++)
+            for(int l = 0; l < mqtt.list.Datas.Count; l++)
             {
                 if(D_Info.J_Info[l] == null)
                 {
                     D_Info.J_Info[l] = new JsonInfo();
                 }
-                name_index = WS.list.Datas[l].medias.Count;
-                D_Info.J_Info[l].Main = WS.list.Datas[l].Main; 
-                for (int k = 0; k < name_index; k++)
+                mediaCount = mqtt.list.Datas[l].medias.Count;
+                D_Info.J_Info[l].Main = mqtt.list.Datas[l].Main; 
+                for (int k = 0; k < mediaCount; k++)
                 {
                     D_Info.J_Info[l].M_Class.Add(new Movie_Class());
-                    D_Info.J_Info[l].M_Class[k].title = WS.list.Datas[l].medias[k].title;
-                    D_Info.J_Info[l].M_Class[k].ImagePath = WS.list.Datas[l].medias[k].thumbnail;
-                    D_Info.J_Info[l].M_Class[k].urlPath = WS.list.Datas[l].medias[k].url;
+                    D_Info.J_Info[l].M_Class[k].title = mqtt.list.Datas[l].medias[k].title;
+                    D_Info.J_Info[l].M_Class[k].ImagePath = mqtt.list.Datas[l].medias[k].thumbnail;
+                    D_Info.J_Info[l].M_Class[k].urlPath = mqtt.list.Datas[l].medias[k].url;
                 }
             }
-            D_Info.Title = WS.list.Title;
+            D_Info.Title = mqtt.list.Title;
             yield return new WaitForSeconds(1);
             StartCoroutine(LoadInfo());
         }
@@ -155,7 +155,7 @@ public class GroupCtrl : MonoBehaviour
         for(int l = 0; l < D_Info.J_Info.Length; l++)
         {
             _MoviePos_One_Ctrl.Add(new MoviePos_One_Ctrl());
-            int a = -910;
+            int x = -910;
             GameObject button = Instantiate(MainButton_Pre, MainButtonGroup_Trans);
             GameObject movieGroup_One = Instantiate(MovieGroup_Pre, MainMovieGroup_Trans);
             movieGroup_One.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
@@ -201,8 +201,8 @@ public class GroupCtrl : MonoBehaviour
                 }
                 // Carousel slots are 910 apart and start at -910. With four videos they sit at
                 // -910, 0, 910 and 1820, so the second video starts in the centre slot.
-                Video_Image.GetComponent<RectTransform>().anchoredPosition = new Vector3(a, 2);
-                a += 910;
+                Video_Image.GetComponent<RectTransform>().anchoredPosition = new Vector3(x, 2);
+                x += 910;
                 // Titles are split at 12 characters: the first 12 go to child 1 and the rest to
                 // child 0. For example, a 20-character title becomes a 12-character line and an
                 // 8-character line. A title of 12 or fewer characters leaves child 0 as it is.
@@ -219,11 +219,11 @@ public class GroupCtrl : MonoBehaviour
                 WWW web_Image = new WWW(D_Info.J_Info[l].M_Class[i].ImagePath);
                 web_Image = new WWW(D_Info.J_Info[l].M_Class[i].ImagePath);
                 yield return web_Image;
-                Texture2D Temp = web_Image.texture;
+                Texture2D texture = web_Image.texture;
                 // The thumbnail sprite covers the whole downloaded texture, with its pivot at
                 // (0.8, 0.8) and 100 pixels per unit.
-                Sprite Image_Temp = Sprite.Create(Temp, new Rect(0, 0, Temp.width, Temp.height), new Vector2(0.8f, 0.8f), 100);
-                Video_Image.transform.GetChild(0).GetComponent<Image>().sprite = Image_Temp;
+                Sprite thumbnail = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.8f, 0.8f), 100);
+                Video_Image.transform.GetChild(0).GetComponent<Image>().sprite = thumbnail;
                 Video_Image.GetComponentInChildren<Button>().onClick.AddListener(() => { ClickMovie(0); });
             }
         }
@@ -248,8 +248,8 @@ public class GroupCtrl : MonoBehaviour
                 button.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
                 int _l = l;
                 int _j = j;
-                int _D_J_Count = D_Info.J_Info[j].M_Class.Count - 1;
-                button.GetComponent<Button>().onClick.AddListener(() => { MainButtonEvent(_l, _j,_D_J_Count); });
+                int _lastIndex = D_Info.J_Info[j].M_Class.Count - 1;
+                button.GetComponent<Button>().onClick.AddListener(() => { MainButtonEvent(_l, _j,_lastIndex); });
                 Text mainButtonText = button.GetComponentInChildren<Text>();
                 mainButtonText.text = D_Info.J_Info[j].Main;
                 mainButtonGroup[l]._button[0].GetComponent<Image>().sprite 
@@ -264,7 +264,7 @@ public class GroupCtrl : MonoBehaviour
                 movieGroup.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, posY);
                 moviePos[l].Group_pos.Add(movieGroup.GetComponent<RectTransform>());
                 movieGroup.SetActive(false);
-                int a = 0;
+                int y = 0;
                 int s = 0;
                 for (int i = 0; i < D_Info.J_Info[j].M_Class.Count; i++)
                 {
@@ -280,10 +280,10 @@ public class GroupCtrl : MonoBehaviour
                     Video_Image.GetComponent<ScrollBar_Ctrl>().groupNum = l;
                     Video_Image.GetComponent<ScrollBar_Ctrl>().OutSide_Trans = MovieGroup[l];
                     Video_Image.GetComponent<ScrollBar_Ctrl>().SetTrans = moviePos[l].Group_pos[j];
-                    ImageInfo imageInfo_One = Video_Image.GetComponentInChildren<ImageInfo>();
-                    imageInfo_One.i = i;
-                    imageInfo_One.m = j;
-                    imageInfo_One.s = s;
+                    ImageInfo imageInfo = Video_Image.GetComponentInChildren<ImageInfo>();
+                    imageInfo.i = i;
+                    imageInfo.m = j;
+                    imageInfo.s = s;
                     Transform left_obj = Video_Image.transform.GetChild(1);
                     left_obj.GetComponent<Image>().sprite = MovieImage_LeftImage[s];
                     if (s <= 1)
@@ -294,8 +294,8 @@ public class GroupCtrl : MonoBehaviour
                     {
                         s = 0;
                     }
-                    Video_Image.GetComponent<RectTransform>().anchoredPosition = new Vector3(0, a);
-                    a -= 290;
+                    Video_Image.GetComponent<RectTransform>().anchoredPosition = new Vector3(0, y);
+                    y -= 290;
                     if (D_Info.J_Info[j].M_Class[i].title.Length <= 12)
                     {
                         left_obj.GetChild(1).GetComponent<Text>().text = D_Info.J_Info[j].M_Class[i].title;
@@ -316,9 +316,9 @@ public class GroupCtrl : MonoBehaviour
                     WWW web_Image = new WWW(D_Info.J_Info[j].M_Class[i].ImagePath);
                     web_Image = new WWW(D_Info.J_Info[j].M_Class[i].ImagePath);
                     yield return web_Image;
-                    Texture2D Temp = web_Image.texture;
-                    Sprite Image_Temp = Sprite.Create(Temp, new Rect(0, 0, Temp.width, Temp.height), new Vector2(0.8f, 0.8f), 100);
-                    Video_Image.transform.GetChild(0).GetComponent<Image>().sprite = Image_Temp;
+                    Texture2D texture = web_Image.texture;
+                    Sprite thumbnail = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.8f, 0.8f), 100);
+                    Video_Image.transform.GetChild(0).GetComponent<Image>().sprite = thumbnail;
                     int _L = l;
                     Video_Image.GetComponentInChildren<Button>().onClick.AddListener(() => { ClickMovie(_L); });
                 }
@@ -352,7 +352,7 @@ public class GroupCtrl : MonoBehaviour
         yield return new WaitForSeconds(0.1f);
         for (int i = 0; i < SR_Snap.Length; i++)
         {
-            List<Transform> vi = new List<Transform>();
+            List<Transform> thumbnails = new List<Transform>();
             Transform[] images = moviePos[i].Group_pos[0].GetComponentsInChildren<Transform>();
             for (int k = 0; k < images.Length; k++)
             {
@@ -360,12 +360,12 @@ public class GroupCtrl : MonoBehaviour
                 // Renaming that prefab would leave this list empty.
                 if(images[k].name == "MovieImage(Clone)")
                 {
-                    vi.Add(images[k]);
+                    thumbnails.Add(images[k]);
                 }
             }
             // Three or more thumbnails switch the snapper to its looping mode. Fewer than three
             // use plain scrolling.
-            if(vi.Count >= 3)
+            if(thumbnails.Count >= 3)
             {
                 SR_Snap[i].IsThree = true;
             }
@@ -373,47 +373,47 @@ public class GroupCtrl : MonoBehaviour
             {
                 SR_Snap[i].IsThree = false;
             }
-            SR_Snap[i].CreateObj(vi);
+            SR_Snap[i].CreateObj(thumbnails);
             _scrollRest[i].content = moviePos[i].Group_pos[0].GetComponent<RectTransform>();
         }
         Loading_Obj.SetActive(false);
         JsonLoading = false;
     }
-    public void Video_Set(int GroupNum,int main)
+    public void Video_Set(int GroupNum,int category)
     {
         for (int i = 0; i < moviePos[GroupNum].Group_pos.Count; i++)
         {
             moviePos[GroupNum].Group_pos[i].GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
         }
-        List<Transform> vi = new List<Transform>();
-        Transform[] images = moviePos[GroupNum].Group_pos[main].GetComponentsInChildren<Transform>();
+        List<Transform> thumbnails = new List<Transform>();
+        Transform[] images = moviePos[GroupNum].Group_pos[category].GetComponentsInChildren<Transform>();
         // Rows restart at 580 (2 * 290) and step down by 290, so the top row sits two rows above
         // the centre.
-        int a = 580;
+        int y = 580;
         for (int k = 0; k < images.Length; k++)
         {
             if (images[k].name == "MovieImage(Clone)")
             {
-                vi.Add(images[k]);
-                images[k].gameObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, a);
-                a -= 290;
+                thumbnails.Add(images[k]);
+                images[k].gameObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, y);
+                y -= 290;
             }
         }
-        SR_Snap[GroupNum].panel = moviePos[GroupNum].Group_pos[main].gameObject.GetComponent<RectTransform>();
+        SR_Snap[GroupNum].panel = moviePos[GroupNum].Group_pos[category].gameObject.GetComponent<RectTransform>();
         SR_Snap[GroupNum].Y_up_limint = MovieGroup[GroupNum].sizeDelta.y / 2 - 225;
         SR_Snap[GroupNum].Y_down_limint = (MovieGroup[GroupNum].sizeDelta.y / 2) * -1 + 225;
-        SR_Snap[GroupNum].CreateObj(vi);
-        _scrollRest[GroupNum].content = moviePos[GroupNum].Group_pos[main].GetComponent<RectTransform>();
-        Movie_Rect[GroupNum] = moviePos[GroupNum].Group_pos[main].GetComponent<RectTransform>();
+        SR_Snap[GroupNum].CreateObj(thumbnails);
+        _scrollRest[GroupNum].content = moviePos[GroupNum].Group_pos[category].GetComponent<RectTransform>();
+        Movie_Rect[GroupNum] = moviePos[GroupNum].Group_pos[category].GetComponent<RectTransform>();
     }
     #region Button Event
 
-    public void MainButtonEvent(int Num, int a,int w)
+    public void MainButtonEvent(int Num, int category,int lastIndex)
     {
         if (IsOnMod)
         {
             GroupNum_One = Num;
-            OneModCheck(Num, a);
+            OneModCheck(Num, category);
         }
         else
         {
@@ -422,41 +422,41 @@ public class GroupCtrl : MonoBehaviour
                 mainButtonGroup[Num]._button[i].GetComponent<Image>().sprite = TextImage_Idel;
                 mainButtonGroup[Num]._button[i].transform.GetComponentInChildren<Text>().color = TxtColor_Idel;
             }
-            mainButtonGroup[Num]._button[a].GetComponent<Image>().sprite = TextImage_Click;
-            mainButtonGroup[Num]._button[a].transform.GetComponentInChildren<Text>().color = TxtColor_Click;
-            // w is the category's video count minus 1. For example, 4 videos give 870 + 3 * 290 =
-            // 1740.
-            MovieGroup[Num].sizeDelta = new Vector2(550, 870 + (w*290));
-            UDValue[Num] = D_Info.J_Info[a].M_Class.Count;
-            SliderOffAllBool(Num, a);
-            moviePos[Num].Group_pos[a].gameObject.SetActive(true);
-            if (movieVidoe[Num].MovieVidoe[a].MovieVidoe_Rect.Count >= 3)
+            mainButtonGroup[Num]._button[category].GetComponent<Image>().sprite = TextImage_Click;
+            mainButtonGroup[Num]._button[category].transform.GetComponentInChildren<Text>().color = TxtColor_Click;
+            // lastIndex is the category's video count minus 1. For example, 4 videos give
+            // 870 + 3 * 290 = 1740.
+            MovieGroup[Num].sizeDelta = new Vector2(550, 870 + (lastIndex*290));
+            UDValue[Num] = D_Info.J_Info[category].M_Class.Count;
+            SliderOffAllBool(Num, category);
+            moviePos[Num].Group_pos[category].gameObject.SetActive(true);
+            if (movieVidoe[Num].MovieVidoe[category].MovieVidoe_Rect.Count >= 3)
             {
                 SR_Snap[Num].IsThree = true;
-                Video_Set(Num, a);
+                Video_Set(Num, category);
             }
             else
             {
                 MovieGroup[Num].anchoredPosition = new Vector2(0, 0);
                 SR_Snap[Num].IsThree = false;
-                SR_Snap[Num].panel = moviePos[Num].Group_pos[a].GetComponent<RectTransform>();
-                _scrollRest[Num].content = moviePos[Num].Group_pos[a].GetComponent<RectTransform>();
-                Movie_Rect[Num] = moviePos[Num].Group_pos[a].GetComponent<RectTransform>();
+                SR_Snap[Num].panel = moviePos[Num].Group_pos[category].GetComponent<RectTransform>();
+                _scrollRest[Num].content = moviePos[Num].Group_pos[category].GetComponent<RectTransform>();
+                Movie_Rect[Num] = moviePos[Num].Group_pos[category].GetComponent<RectTransform>();
             }
-            moviePos[Num].Group_pos[a].gameObject.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
+            moviePos[Num].Group_pos[category].gameObject.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
         }
     }
     /// <summary>
     /// 關閉所有分類的子物件(Group_pos)
     /// </summary>
-    public void SliderOffAllBool(int Num, int a)
+    public void SliderOffAllBool(int Num, int category)
     {
         for (int i = 0; i < moviePos[Num].Group_pos.Count; i++)
         {
             moviePos[Num].Group_pos[i].gameObject.SetActive(false);
         }
     }
-    public void OneModCheck(int Num, int a)
+    public void OneModCheck(int Num, int category)
     {
         maxValue = D_Info.J_Info[Num].M_Class.Count;
         MaxGroupVideo = (_MoviePos_One_Ctrl[Num].Video_One.Count - 2) * 910;
@@ -465,8 +465,8 @@ public class GroupCtrl : MonoBehaviour
             MainButton_One[i].GetComponent<Image>().sprite = TextImage_Idel;
             MainButton_One[i].GetComponentInChildren<Text>().color = TxtColor_Idel;
         }
-        MainButton_One[a].GetComponent<Image>().sprite = TextImage_Click;
-        MainButton_One[a].GetComponentInChildren<Text>().color = TxtColor_Click;
+        MainButton_One[category].GetComponent<Image>().sprite = TextImage_Click;
+        MainButton_One[category].GetComponentInChildren<Text>().color = TxtColor_Click;
         for (int i = 0; i < _MoviePos_One_Ctrl.Count; i++)
         {
             _MoviePos_One_Ctrl[i].MainButton_One.gameObject.SetActive(false);
@@ -494,16 +494,16 @@ public class GroupCtrl : MonoBehaviour
             ImageInfo imageInfo = EventSystem.current.currentSelectedGameObject.GetComponentInParent<ImageInfo>();
             mainMovie._mediaPlayer = _avproClass[Num].avproGroup[imageInfo.m]._media[imageInfo.i];
             PlayPage.GetComponent<Image>().sprite = PlayerPageBGImage_One[imageInfo.s];
-            string Tilte_temp = D_Info.J_Info[imageInfo.m].M_Class[imageInfo.i].title + "紀錄片";
-            MovieTitle_One.text = (Tilte_temp.Replace("_", ""));
+            string title = D_Info.J_Info[imageInfo.m].M_Class[imageInfo.i].title + "紀錄片";
+            MovieTitle_One.text = (title.Replace("_", ""));
             movieBar_Ctrl_One.PlayingPlayer = mainMovie._mediaPlayer;
             PlayPage.SetActive(true);
-            string len = mainMovie._mediaPlayer.m_VideoPath;
+            string extension = mainMovie._mediaPlayer.m_VideoPath;
             // Controls are shown only when the last three characters of the path are mp4, mov or
             // avi, compared in lower case. Any other ending hides the play, pause, voice and
             // slider controls.
-            len = len.Substring(len.Length - 3, 3).ToLower();
-            if (len == "mp4" || len =="mov" || len == "avi")
+            extension = extension.Substring(extension.Length - 3, 3).ToLower();
+            if (extension == "mp4" || extension =="mov" || extension == "avi")
             {
                 Pause_Btn.SetActive(true);
                 Play_Btn.SetActive(true);
@@ -529,15 +529,15 @@ public class GroupCtrl : MonoBehaviour
             // A 1080x1920 clip gets 1142 x ≈ 2030.
             if (((VWidth * 1.0f) / (VHeight * 1.0f)) < 0.621f)
             {
-                float MaxValue = 1142f / VWidth;
-                float finalValue = MaxValue * VHeight;
+                float scale = 1142f / VWidth;
+                float finalValue = scale * VHeight;
                 Pause_Btn_Video.GetComponent<RectTransform>().sizeDelta = new Vector2(1142, finalValue);
                 Play_Btn.GetComponent<RectTransform>().sizeDelta = new Vector2(1142, finalValue);
             }
             else
             {
-                float MaxValue = 710f / VHeight;
-                float finalValue = VWidth * MaxValue;
+                float scale = 710f / VHeight;
+                float finalValue = VWidth * scale;
                 Pause_Btn_Video.GetComponent<RectTransform>().sizeDelta = new Vector2(finalValue, 710);
                 Play_Btn.GetComponent<RectTransform>().sizeDelta = new Vector2(finalValue, 710);
             }
@@ -548,13 +548,13 @@ public class GroupCtrl : MonoBehaviour
             ImageInfo imageInfo = EventSystem.current.currentSelectedGameObject.GetComponentInParent<ImageInfo>();
             groupInfo[Num].mainPlayer._mediaPlayer = _avproClass[Num].avproGroup[imageInfo.m]._media[imageInfo.i];
             groupInfo[Num].PlayPage.GetComponent<Image>().sprite = PlayerPageBGImage[imageInfo.s];
-            string Tilte_temp = D_Info.J_Info[imageInfo.m].M_Class[imageInfo.i].title + "紀錄片";
-            groupInfo[Num].PlayMovieName.text = (Tilte_temp.Replace("_", ""));
+            string title = D_Info.J_Info[imageInfo.m].M_Class[imageInfo.i].title + "紀錄片";
+            groupInfo[Num].PlayMovieName.text = (title.Replace("_", ""));
             movieBar_Ctrl[Num].PlayingPlayer = groupInfo[Num].mainPlayer._mediaPlayer;
             groupInfo[Num].PlayPage.SetActive(true);
-            string len = groupInfo[Num].mainPlayer._mediaPlayer.m_VideoPath;
-            len = len.Substring(len.Length - 3, 3).ToLower();
-            if (len == "mp4" || len == "mov" || len == "avi")
+            string extension = groupInfo[Num].mainPlayer._mediaPlayer.m_VideoPath;
+            extension = extension.Substring(extension.Length - 3, 3).ToLower();
+            if (extension == "mp4" || extension == "mov" || extension == "avi")
             {
                 groupInfo[Num].Pause_Btn.SetActive(true);
                 groupInfo[Num].Player_Btn.SetActive(true);
@@ -580,15 +580,15 @@ public class GroupCtrl : MonoBehaviour
             // otherwise the height is fixed at 545. For example, 1920x1080 gives ≈ 969 x 545.
             if (((VWidth * 1.0f) / (VHeight * 1.0f)) < 0.6055f)
             {
-                float MaxValue = 900f / VWidth;
-                float finalValue = MaxValue * VHeight;
+                float scale = 900f / VWidth;
+                float finalValue = scale * VHeight;
                 PauseVideo_Btn[Num].GetComponent<RectTransform>().sizeDelta = new Vector2(900, finalValue);
                 groupInfo[Num].Player_Btn.GetComponent<RectTransform>().sizeDelta = new Vector2(900, finalValue);
             }
             else
             {
-                float MaxValue = 545f / VHeight;
-                float finalValue = VWidth * MaxValue;
+                float scale = 545f / VHeight;
+                float finalValue = VWidth * scale;
                 PauseVideo_Btn[Num].GetComponent<RectTransform>().sizeDelta = new Vector2(finalValue, 545);
                 groupInfo[Num].Player_Btn.GetComponent<RectTransform>().sizeDelta = new Vector2(finalValue, 545);
             }
@@ -789,18 +789,18 @@ public class GroupCtrl : MonoBehaviour
     }
     public void NoVoice(DisplayUGUI video)
     {
-        Image Voice_temp = EventSystem.current.currentSelectedGameObject.GetComponent<Image>();
+        Image voiceImage = EventSystem.current.currentSelectedGameObject.GetComponent<Image>();
         // Mute state is read from the button's current sprite. The button must start with VoiceOn
         // for the first press to mute.
-        if (Voice_temp.sprite == VoiceOn)
+        if (voiceImage.sprite == VoiceOn)
         {
             video._mediaPlayer.Control.SetVolume(0);
-            Voice_temp.sprite = VoiceOff;
+            voiceImage.sprite = VoiceOff;
         }
         else
         {
             video._mediaPlayer.Control.SetVolume(1);
-            Voice_temp.sprite = VoiceOn;
+            voiceImage.sprite = VoiceOn;
         }
     }
     public void DestroyAll()
