@@ -167,7 +167,7 @@ public class GroupCtrl : MonoBehaviour
             MainButton_One[0].GetComponentInChildren<Text>().color = TxtColor_Click;
             button.GetComponentInChildren<Text>().text = D_Info.J_Info[l].Main;
             _MoviePos_One_Ctrl[l].MainButton_One = movieGroup_One.GetComponent<RectTransform>();
-            movieGroup_One.gameObject.SetActive(false);
+            movieGroup_One.SetActive(false);
             int _m = l;
             // In single mode, the category index is passed both as the panel number and as the
             // category. The third argument is not read on this path.
@@ -217,7 +217,6 @@ public class GroupCtrl : MonoBehaviour
                 }
 
                 WWW web_Image = new WWW(D_Info.J_Info[l].M_Class[i].ImagePath);
-                web_Image = new WWW(D_Info.J_Info[l].M_Class[i].ImagePath);
                 yield return web_Image;
                 Texture2D texture = web_Image.texture;
                 // The thumbnail sprite covers the whole downloaded texture, with its pivot at
@@ -254,7 +253,7 @@ public class GroupCtrl : MonoBehaviour
                 mainButtonText.text = D_Info.J_Info[j].Main;
                 mainButtonGroup[l]._button[0].GetComponent<Image>().sprite 
                     = TextImage_Click;
-                mainButtonGroup[l]._button[0].transform.GetComponentInChildren<Text>().color = TxtColor_Click;
+                mainButtonGroup[l]._button[0].GetComponentInChildren<Text>().color = TxtColor_Click;
                 mainButtonText.fontSize = 34;
                 GameObject movieGroup = Instantiate(MovieGroup_Pre, MovieGroup[l]);
                 // 145 is half of the 290 row spacing. Lifting the group by 145 * (count - 1)
@@ -314,24 +313,22 @@ public class GroupCtrl : MonoBehaviour
                         D_Info.J_Info[j].M_Class[i].urlPath, false);
                     MP.m_AutoOpen = true;
                     WWW web_Image = new WWW(D_Info.J_Info[j].M_Class[i].ImagePath);
-                    web_Image = new WWW(D_Info.J_Info[j].M_Class[i].ImagePath);
                     yield return web_Image;
                     Texture2D texture = web_Image.texture;
                     Sprite thumbnail = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.8f, 0.8f), 100);
                     Video_Image.transform.GetChild(0).GetComponent<Image>().sprite = thumbnail;
-                    int _L = l;
-                    Video_Image.GetComponentInChildren<Button>().onClick.AddListener(() => { ClickMovie(_L); });
+                    Video_Image.GetComponentInChildren<Button>().onClick.AddListener(() => { ClickMovie(_l); });
                 }
                 // Scroll snapping starts bound to category 0 in every panel. MainButtonEvent
                 // rebinds it when the category changes.
-                SR_Snap[l].panel = moviePos[l].Group_pos[0].gameObject.GetComponent<RectTransform>();
+                SR_Snap[l].panel = moviePos[l].Group_pos[0];
             }
 
             groupInfo[l].mainPlayer._mediaPlayer = _avproClass[l].avproGroup[0]._media[0];
             UDValue[l] = D_Info.J_Info[0].M_Class.Count;
             MovieGroup[l].sizeDelta = new Vector2(550, 890 + CtrImage_Y);
             MovieGroup[l].anchoredPosition = new Vector2(0, 0);
-            Movie_Rect[l] = moviePos[l].Group_pos[0].gameObject.GetComponent<RectTransform>();
+            Movie_Rect[l] = moviePos[l].Group_pos[0];
             // The snap limits keep 225 units inside each end of the column. With a height of 1760,
             // the limits are +655 and -655.
             SR_Snap[l].Y_up_limint = MovieGroup[l].sizeDelta.y / 2 - 225;
@@ -374,7 +371,7 @@ public class GroupCtrl : MonoBehaviour
                 SR_Snap[i].IsThree = false;
             }
             SR_Snap[i].CreateObj(thumbnails);
-            _scrollRest[i].content = moviePos[i].Group_pos[0].GetComponent<RectTransform>();
+            _scrollRest[i].content = moviePos[i].Group_pos[0];
         }
         Loading_Obj.SetActive(false);
         JsonLoading = false;
@@ -383,7 +380,7 @@ public class GroupCtrl : MonoBehaviour
     {
         for (int i = 0; i < moviePos[GroupNum].Group_pos.Count; i++)
         {
-            moviePos[GroupNum].Group_pos[i].GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
+            moviePos[GroupNum].Group_pos[i].anchoredPosition = new Vector2(0, 0);
         }
         List<Transform> thumbnails = new List<Transform>();
         Transform[] images = moviePos[GroupNum].Group_pos[category].GetComponentsInChildren<Transform>();
@@ -395,16 +392,16 @@ public class GroupCtrl : MonoBehaviour
             if (images[k].name == "MovieImage(Clone)")
             {
                 thumbnails.Add(images[k]);
-                images[k].gameObject.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, y);
+                images[k].GetComponent<RectTransform>().anchoredPosition = new Vector2(0, y);
                 y -= 290;
             }
         }
-        SR_Snap[GroupNum].panel = moviePos[GroupNum].Group_pos[category].gameObject.GetComponent<RectTransform>();
+        SR_Snap[GroupNum].panel = moviePos[GroupNum].Group_pos[category];
         SR_Snap[GroupNum].Y_up_limint = MovieGroup[GroupNum].sizeDelta.y / 2 - 225;
         SR_Snap[GroupNum].Y_down_limint = (MovieGroup[GroupNum].sizeDelta.y / 2) * -1 + 225;
         SR_Snap[GroupNum].CreateObj(thumbnails);
-        _scrollRest[GroupNum].content = moviePos[GroupNum].Group_pos[category].GetComponent<RectTransform>();
-        Movie_Rect[GroupNum] = moviePos[GroupNum].Group_pos[category].GetComponent<RectTransform>();
+        _scrollRest[GroupNum].content = moviePos[GroupNum].Group_pos[category];
+        Movie_Rect[GroupNum] = moviePos[GroupNum].Group_pos[category];
     }
     #region Button Event
 
@@ -420,10 +417,10 @@ public class GroupCtrl : MonoBehaviour
             for (int i = 0; i < mainButtonGroup[Num]._button.Count; i++)
             {
                 mainButtonGroup[Num]._button[i].GetComponent<Image>().sprite = TextImage_Idel;
-                mainButtonGroup[Num]._button[i].transform.GetComponentInChildren<Text>().color = TxtColor_Idel;
+                mainButtonGroup[Num]._button[i].GetComponentInChildren<Text>().color = TxtColor_Idel;
             }
             mainButtonGroup[Num]._button[category].GetComponent<Image>().sprite = TextImage_Click;
-            mainButtonGroup[Num]._button[category].transform.GetComponentInChildren<Text>().color = TxtColor_Click;
+            mainButtonGroup[Num]._button[category].GetComponentInChildren<Text>().color = TxtColor_Click;
             // lastIndex is the category's video count minus 1. For example, 4 videos give
             // 870 + 3 * 290 = 1740.
             MovieGroup[Num].sizeDelta = new Vector2(550, 870 + (lastIndex*290));
@@ -439,11 +436,11 @@ public class GroupCtrl : MonoBehaviour
             {
                 MovieGroup[Num].anchoredPosition = new Vector2(0, 0);
                 SR_Snap[Num].IsThree = false;
-                SR_Snap[Num].panel = moviePos[Num].Group_pos[category].GetComponent<RectTransform>();
-                _scrollRest[Num].content = moviePos[Num].Group_pos[category].GetComponent<RectTransform>();
-                Movie_Rect[Num] = moviePos[Num].Group_pos[category].GetComponent<RectTransform>();
+                SR_Snap[Num].panel = moviePos[Num].Group_pos[category];
+                _scrollRest[Num].content = moviePos[Num].Group_pos[category];
+                Movie_Rect[Num] = moviePos[Num].Group_pos[category];
             }
-            moviePos[Num].Group_pos[category].gameObject.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
+            moviePos[Num].Group_pos[category].anchoredPosition = Vector2.zero;
         }
     }
     /// <summary>
@@ -495,7 +492,7 @@ public class GroupCtrl : MonoBehaviour
             mainMovie._mediaPlayer = _avproClass[Num].avproGroup[imageInfo.m]._media[imageInfo.i];
             PlayPage.GetComponent<Image>().sprite = PlayerPageBGImage_One[imageInfo.s];
             string title = D_Info.J_Info[imageInfo.m].M_Class[imageInfo.i].title + "紀錄片";
-            MovieTitle_One.text = (title.Replace("_", ""));
+            MovieTitle_One.text = title.Replace("_", "");
             movieBar_Ctrl_One.PlayingPlayer = mainMovie._mediaPlayer;
             PlayPage.SetActive(true);
             string extension = mainMovie._mediaPlayer.m_VideoPath;
@@ -519,15 +516,12 @@ public class GroupCtrl : MonoBehaviour
                 Voice_Btn.SetActive(false);
                 SliderBar_Obj.SetActive(false);
             }
-            int VWidth = 0;
-            int VHeight = 0;
-
-            VWidth = mainMovie._mediaPlayer.Info.GetVideoWidth();
-            VHeight = mainMovie._mediaPlayer.Info.GetVideoHeight();
+            int VWidth = mainMovie._mediaPlayer.Info.GetVideoWidth();
+            int VHeight = mainMovie._mediaPlayer.Info.GetVideoHeight();
             // Clips narrower than the 0.621 ratio are fitted to a width of 1142, and all others to
             // a height of 710. For example, a 1920x1080 clip gets 710 / 1080 * 1920 ≈ 1262 x 710.
             // A 1080x1920 clip gets 1142 x ≈ 2030.
-            if (((VWidth * 1.0f) / (VHeight * 1.0f)) < 0.621f)
+            if ((float)VWidth / VHeight < 0.621f)
             {
                 float scale = 1142f / VWidth;
                 float finalValue = scale * VHeight;
@@ -549,7 +543,7 @@ public class GroupCtrl : MonoBehaviour
             groupInfo[Num].mainPlayer._mediaPlayer = _avproClass[Num].avproGroup[imageInfo.m]._media[imageInfo.i];
             groupInfo[Num].PlayPage.GetComponent<Image>().sprite = PlayerPageBGImage[imageInfo.s];
             string title = D_Info.J_Info[imageInfo.m].M_Class[imageInfo.i].title + "紀錄片";
-            groupInfo[Num].PlayMovieName.text = (title.Replace("_", ""));
+            groupInfo[Num].PlayMovieName.text = title.Replace("_", "");
             movieBar_Ctrl[Num].PlayingPlayer = groupInfo[Num].mainPlayer._mediaPlayer;
             groupInfo[Num].PlayPage.SetActive(true);
             string extension = groupInfo[Num].mainPlayer._mediaPlayer.m_VideoPath;
@@ -570,15 +564,12 @@ public class GroupCtrl : MonoBehaviour
                 groupInfo[Num].Voice_Btn.SetActive(false);
                 groupInfo[Num].SilderBar_Obj.SetActive(false);
             }
-            int VWidth = 0;
-            int VHeight = 0;
-
-            VWidth = groupInfo[Num].mainPlayer._mediaPlayer.Info.GetVideoWidth();
-            VHeight = groupInfo[Num].mainPlayer._mediaPlayer.Info.GetVideoHeight();
+            int VWidth = groupInfo[Num].mainPlayer._mediaPlayer.Info.GetVideoWidth();
+            int VHeight = groupInfo[Num].mainPlayer._mediaPlayer.Info.GetVideoHeight();
 
             // The same fit is used for a panel: below a ratio of 0.6055 the width is fixed at 900,
             // otherwise the height is fixed at 545. For example, 1920x1080 gives ≈ 969 x 545.
-            if (((VWidth * 1.0f) / (VHeight * 1.0f)) < 0.6055f)
+            if ((float)VWidth / VHeight < 0.6055f)
             {
                 float scale = 900f / VWidth;
                 float finalValue = scale * VHeight;
@@ -810,7 +801,7 @@ public class GroupCtrl : MonoBehaviour
         {
             for(int j = 0;j < mainButtonGroup[i]._button.Count;j++)
             {
-                Destroy(mainButtonGroup[i]._button[j].gameObject);
+                Destroy(mainButtonGroup[i]._button[j]);
             }
         }
         for (int i = 0; i < 3; i++)
@@ -824,7 +815,7 @@ public class GroupCtrl : MonoBehaviour
         // to be removed.
         foreach (GameObject obj in GameObject.FindGameObjectsWithTag("AVPro Media"))
         {
-            Destroy(obj.gameObject);
+            Destroy(obj);
         }
         for (int i = 0; i < _MoviePos_One_Ctrl.Count; i++)
         {
@@ -836,7 +827,7 @@ public class GroupCtrl : MonoBehaviour
         }
         for (int i = 0; i < MainButton_One.Count; i++)
         {
-            Destroy(MainButton_One[i].gameObject);
+            Destroy(MainButton_One[i]);
         }
         // The lists are cleared right away, while the objects they held disappear only at the end
         // of the frame.
