@@ -45,7 +45,6 @@ namespace UnityEngine
 
         /// <summary>Every GameObject's transform is a RectTransform.</summary>
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)
@@ -101,9 +100,7 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
 
         /// <summary>A field by field copy for Instantiate.</summary>
         internal virtual Component CopyTo(GameObject owner)
