@@ -483,7 +483,6 @@ public class GroupCtrl : MonoBehaviour
     //影片內容點選
     public void ClickMovie(int Num)
     {
-        string mediaPath;
         if (IsOnMod == true)
         {
             // The clicked thumbnail is found from the current EventSystem selection. The clicked
